@@ -11,5 +11,14 @@ namespace LoRa.Configure {
         /// </summary>
         public App() {
         }
+        
+        /// <summary>
+        /// Starts the program with its main window.
+        /// </summary>
+        [System.STAThreadAttribute()]
+        public static void Main() {
+            App app = new App();
+            app.Run(new MainWindow());
+        }
     }
 }

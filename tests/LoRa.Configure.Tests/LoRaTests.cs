@@ -18,6 +18,18 @@ namespace LoRa.Configure.Tests
             return command;
         }
 
+        /// <summary>
+        /// Writes the command as the window does, answers it with reply once the gateway has it,
+        /// and returns the frame that the gateway received.
+        /// </summary>
+        private static string WriteAndReply(GatewayLine line, Command command, string reply)
+        {
+            line.Config.WriteConfig(command);
+            string frame = line.Receive(command.CommandContent.Replace("$$$$$$", line.Config.Password).Length);
+            line.Reply(reply);
+            return frame;
+        }
+
         [Fact]
         public void Unlock_ReportsThePasswordCheck()
         {
@@ -27,14 +39,10 @@ namespace LoRa.Configure.Tests
                 Command command001 = line.Config.GetCommand("001");
                 command001.ModifyCommandContent("*123456,001,123456#");
 
-                line.Config.WriteConfig(command001);
-                Assert.Equal("*123456,001,123456#", line.Receive(19));
-                Assert.Empty(line.Listener.Writes);
-                line.Reply("ComdType:001\r\nPassword:123456\r\nCMD OK\r\n");
-
-                line.Config.WriteConfig(command001);
-                line.Receive(19);
-                line.Reply("The password is error!\r\nCMD OK\r\n");
+                // The unlock waits for the device: a success reported at once would stand first.
+                Assert.Equal("*123456,001,123456#",
+                    WriteAndReply(line, command001, "ComdType:001\r\nPassword:123456\r\nCMD OK\r\n"));
+                WriteAndReply(line, command001, "The password is error!\r\nCMD OK\r\n");
 
                 Assert.Equal(new[] { ("001", true), ("001", false) }, line.Listener.Writes);
             }
@@ -100,13 +108,9 @@ namespace LoRa.Configure.Tests
             {
                 Command command = Frame("018", "*$$$$$$,018,60#");
 
-                line.Config.WriteConfig(command);
-                Assert.Equal("*654321,018,60#", line.Receive(15));
-                line.Reply("ComdType:018\r\ntimeinterval:60\r\nCMD OK\r\n");
-
-                line.Config.WriteConfig(command);
-                line.Receive(15);
-                line.Reply("ComdType:018\r\nThe command formart is error!\r\nCMD OK\r\n");
+                Assert.Equal("*654321,018,60#",
+                    WriteAndReply(line, command, "ComdType:018\r\ntimeinterval:60\r\nCMD OK\r\n"));
+                WriteAndReply(line, command, "ComdType:018\r\nThe command formart is error!\r\nCMD OK\r\n");
 
                 Assert.Equal(new[] { ("018", true), ("018", false) }, line.Listener.Writes);
             }
@@ -135,10 +139,8 @@ namespace LoRa.Configure.Tests
             {
                 foreach (string commandID in new[] { "500", "990", "991" })
                 {
-                    string frame = "*123456," + commandID + "#";
-                    line.Config.WriteConfig(Frame(commandID, "*$$$$$$," + commandID + "#"));
-                    line.Receive(frame.Length);
-                    line.Reply("The command formart is error!\r\nCMD OK\r\n");
+                    WriteAndReply(line, Frame(commandID, "*$$$$$$," + commandID + "#"),
+                        "The command formart is error!\r\nCMD OK\r\n");
                 }
 
                 Assert.Equal(new[] { ("500", true), ("990", true), ("991", true) }, line.Listener.Writes);

@@ -244,8 +244,9 @@ namespace LoRa.Configure
         public void OnReadConfig(string commandID, Command command)
         {
             // Replies are processed only while an operation has set IsExecute. Unsolicited frames,
-            // and late replies after a timeout, leave the stored commands untouched.
-            if (!this.IsExecute) { return; }
+            // and late replies after a timeout, leave the stored commands untouched. A null
+            // command means the request could not be sent, so the read's own wait reports it.
+            if (!this.IsExecute || command == null) { return; }
             // During Read All, the reply to 600 is taken as the end of the read sequence: it marks
             // success and fills every field from the stored commands. The content of this 600
             // reply is not stored, because the method returns before the update loop.
@@ -400,10 +401,11 @@ namespace LoRa.Configure
                 while (IsAllWriting)
                 {
                     if (MultipleWrite_IsExit) { break; }
-                    // The index goes past allCount only after the last write has been started.
-                    // Reaching this point counts as overall success, whatever the status of each
-                    // single command.
-                    if (MultipleWrite_Index > allCount)
+                    // The index goes past allCount once the last write has been started, and
+                    // MultipleWrite_IsNext is set again once that write has finished. Reaching
+                    // this point counts as overall success, whatever the status of each single
+                    // command.
+                    if (MultipleWrite_Index > allCount && MultipleWrite_IsNext)
                     {
                         IsExecuteSucceed = true;
                         break;
@@ -699,10 +701,10 @@ namespace LoRa.Configure
                     MessageBox.Show("044 : time is error [0,86400]", "", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.No);
                     return false;
                 }
-                // 0 is accepted; any other value must be from 10 up to, but not including, 6000.
+                // 0 is accepted; any other value must lie in 10 to 6000.
                 if (Convert.ToInt32(txt_127_Time.Text.ToString()) != 0)
                 {
-                    if (Convert.ToInt32(txt_127_Time.Text.ToString()) < 10 || Convert.ToInt32(txt_127_Time.Text.ToString()) >= 6000)
+                    if (Convert.ToInt32(txt_127_Time.Text.ToString()) < 10 || Convert.ToInt32(txt_127_Time.Text.ToString()) > 6000)
                     {
                         MessageBox.Show("127 : time interval is error [10,6000]", "", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.No);
                         return false;
@@ -1262,11 +1264,12 @@ namespace LoRa.Configure
                     for (int i = 0; i < count; i++)
                     {
                         System.Threading.Thread.Sleep(1000);
-                        if (this.IsExecuteSucceed)
+                        if (this.IsExecuteSucceed || !this.IsWritingCommand)
                         { break; }
                     }
                     this.IsExecute = false;
-                    if (!this.IsExecuteSucceed)
+                    // OnWriteConfig clears IsWritingCommand once it has shown the device's answer.
+                    if (!this.IsExecuteSucceed && this.IsWritingCommand)
                     {
                         MessageBox.Show("Write Failed", "Message", MessageBoxButton.OK, MessageBoxImage.Warning);
                         this.Dispatcher.Invoke((Action)(() =>
@@ -1350,20 +1353,30 @@ namespace LoRa.Configure
                     for (int i = 0; i < count; i++)
                     {
                         System.Threading.Thread.Sleep(1000);
-                        if (this.IsExecuteSucceed)
+                        if (this.IsExecuteSucceed || !this.IsWritingCommand)
                         { break; }
                     }
-                    this.IsExecute = false;
-                    if (!this.IsExecuteSucceed)
+                    if (!this.IsExecuteSucceed && this.IsWritingCommand)
                     {
-                        // If there is no reply, the frame is sent again without the type field and
-                        // success is shown without waiting for an answer.
+                        // If there is no reply, the frame is sent again without the type field, and
+                        // its answer is awaited as long.
                         this.Dispatcher.Invoke((Action)(() =>
                         {
                             command.ModifyCommandContent("*$$$$$$,144," + this.cbb_147_ChannelID.SelectedValue.ToString() + "," + this.txt_147_TagID.Text.ToString().Trim() + "#");
                             _Config.WriteConfig(command);
                         }));
-                        MessageBox.Show("Write Success", "Message", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                        for (int i = 0; i < count; i++)
+                        {
+                            System.Threading.Thread.Sleep(1000);
+                            if (this.IsExecuteSucceed || !this.IsWritingCommand)
+                            { break; }
+                        }
+                    }
+                    this.IsExecute = false;
+                    // OnWriteConfig clears IsWritingCommand once it has shown the device's answer.
+                    if (!this.IsExecuteSucceed && this.IsWritingCommand)
+                    {
+                        MessageBox.Show("Write Failed", "Message", MessageBoxButton.OK, MessageBoxImage.Warning);
                         this.Dispatcher.Invoke((Action)(() =>
                         {
                             this.CanvasCommands.IsEnabled = true;
@@ -1426,11 +1439,12 @@ namespace LoRa.Configure
                     for (int i = 0; i < count; i++)
                     {
                         System.Threading.Thread.Sleep(1000);
-                        if (this.IsExecuteSucceed)
+                        if (this.IsExecuteSucceed || !this.IsWritingCommand)
                         { break; }
                     }
                     this.IsExecute = false;
-                    if (!this.IsExecuteSucceed)
+                    // OnWriteConfig clears IsWritingCommand once it has shown the device's answer.
+                    if (!this.IsExecuteSucceed && this.IsWritingCommand)
                     {
                         MessageBox.Show("Write Failed", "Message", MessageBoxButton.OK, MessageBoxImage.Warning);
                         this.Dispatcher.Invoke((Action)(() =>
@@ -1488,11 +1502,12 @@ namespace LoRa.Configure
                     for (int i = 0; i < count; i++)
                     {
                         System.Threading.Thread.Sleep(1000);
-                        if (this.IsExecuteSucceed)
+                        if (this.IsExecuteSucceed || !this.IsWritingCommand)
                         { break; }
                     }
                     this.IsExecute = false;
-                    if (!this.IsExecuteSucceed)
+                    // OnWriteConfig clears IsWritingCommand once it has shown the device's answer.
+                    if (!this.IsExecuteSucceed && this.IsWritingCommand)
                     {
                         MessageBox.Show("Write Failed", "Message", MessageBoxButton.OK, MessageBoxImage.Warning);
                         this.Dispatcher.Invoke((Action)(() =>
@@ -1532,7 +1547,7 @@ namespace LoRa.Configure
                 saveFileDialog.Filter = "File（.txt）|*.txt|All File|*.*";
 
                 //<===另存时用时间定义文件名文件默认名
-                saveFileDialog.FileName = "Log_" + DateTime.Now.ToString("yyyyMMdd_hhmmss") + ".txt";
+                saveFileDialog.FileName = "Log_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".txt";
 
                 //<===打开对话框
                 if (saveFileDialog.ShowDialog() == true) //打开对话框
@@ -1541,9 +1556,9 @@ namespace LoRa.Configure
                     {
                         lock (this)
                         {
-                            // Converts bare line feeds to the platform line break so the saved
-                            // text shows its lines in common Windows editors.
-                            data = data.Replace("\n", Environment.NewLine);
+                            // Converts line ends, bare line feeds or already CRLF, to the platform
+                            // line break so the saved text shows its lines in common Windows editors.
+                            data = data.Replace("\r\n", "\n").Replace("\n", Environment.NewLine);
                             outputFile.Write(data);
                         }
                     }

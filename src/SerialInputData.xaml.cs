@@ -31,7 +31,7 @@ namespace LoRa.Configure
             SaveFileDialog saveFileDialog1 = new SaveFileDialog();
             saveFileDialog1.Title = "Save File";
             saveFileDialog1.Filter = "File（.txt）|*.txt|All File|*.*";
-            saveFileDialog1.FileName = "Log_" + DateTime.Now.ToString("yyyyMMdd_hhmmss") + ".txt";
+            saveFileDialog1.FileName = "Log_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".txt";
 
             // ShowDialog returns bool?, so null is treated the same as cancel.
             if (saveFileDialog1.ShowDialog() == true)
@@ -43,8 +43,8 @@ namespace LoRa.Configure
                 lock (this)
                 {
                     TextRange tr = new TextRange(rtxtCOM.Document.ContentStart, rtxtCOM.Document.ContentEnd);
-                    // Bare \n line ends become Environment.NewLine in the file.
-                    file.Write(tr.Text.ToString().Replace("\n", Environment.NewLine));
+                    // Line ends, bare \n or already \r\n, become Environment.NewLine in the file.
+                    file.Write(tr.Text.ToString().Replace("\r\n", "\n").Replace("\n", Environment.NewLine));
                 }
 
                 file.Close();

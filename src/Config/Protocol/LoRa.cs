@@ -262,9 +262,9 @@ namespace LoRa.Configure.Config.Protocol
             _Buffer.Clear();
             if (_SerialPort.Write(command.CommandContent.Replace("$$$$$$", Password)))
             {
-                // Status and CommandID are set even when IsResponse is false. A later "CMD OK"
-                // reply can then call AnalysisStatus as well, so the listener may be told twice.
-                Status = 2;
+                // A command that awaits no reply sets Status to 0, so a later "CMD OK" reply
+                // does not call AnalysisStatus and the listener is told only once.
+                Status = command.IsResponse ? 2 : 0;
                 CommandID = command.CommandID;
                 if (!command.IsResponse)
                 {

@@ -135,7 +135,7 @@ namespace LoRa.Configure
                 // 040 setting, which is written to the device.
                 int PortRate = 9600;
                 string Password = txtPassword.Text.ToString();
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     cbbCom.IsEnabled = false;
                     txtPassword.IsEnabled = false;
@@ -145,7 +145,7 @@ namespace LoRa.Configure
                     btnRead.IsEnabled = true;
                     btnMulWrite.IsEnabled = true;
                     CanvasCommands.IsEnabled = true;
-                }));
+                });
                 _SerialPort = new SerialPortServer(SerialPortName, PortRate);
                 // Handlers are attached before Run so the running, data and close events raised by
                 // Run are not missed.
@@ -221,7 +221,7 @@ namespace LoRa.Configure
             this.IsAllWriting = false;
             this.IsReadingCommand = false;
             this.IsWritingCommand = false;
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 cbbCom.IsEnabled = true;
                 txtPassword.IsEnabled = true;
@@ -232,7 +232,7 @@ namespace LoRa.Configure
                 btnRead.IsEnabled = false;
                 btnMulWrite.IsEnabled = false;
                 CanvasCommands.IsEnabled = false;
-            }));
+            });
         }
         #endregion
 
@@ -257,7 +257,7 @@ namespace LoRa.Configure
                 MessageBox.Show("Read Successful", "Message", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
             }
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 try
                 {
@@ -274,22 +274,22 @@ namespace LoRa.Configure
                 }
                 catch (Exception ex)
                 { LogHelper.WriteLog(LogFile.Debug, MethodInfo.GetCurrentMethod().DeclaringType, ex.Message.ToString()); }
-            }));
+            });
             // A single Read ends with the first reply received. A Read All reply other than 600
             // just updates its command and waits for more.
             if (this.IsReadingCommand)
             {
                 IsExecuteSucceed = true;
                 this.IsReadingCommand = false;
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     this.CanvasCommands.IsEnabled = true;
-                }));
+                });
                 this.ShowAllConfig();
-                this.labState.Dispatcher.Invoke((Action)(() =>
+                this.labState.Dispatcher.Invoke(() =>
                 {
                     this.labState.Content = "Ready";
-                }));
+                });
                 MessageBox.Show("Read Successful", "Message", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
         }
@@ -301,7 +301,7 @@ namespace LoRa.Configure
         public void OnWriteConfig(string commandID, bool status, string data)
         {
             if (!this.IsExecute) { return; }
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 try
                 {
@@ -317,7 +317,7 @@ namespace LoRa.Configure
                 }
                 catch (Exception ex)
                 { LogHelper.WriteLog(LogFile.Debug, MethodInfo.GetCurrentMethod().DeclaringType, ex.Message.ToString()); }
-            }));
+            });
             // Both single writes and Write All pass through here. A successful 001 write changes
             // the device password, so the new value is copied into the protocol object and the
             // connect box. Later frames, and the next unlock, then use the new password.
@@ -328,12 +328,12 @@ namespace LoRa.Configure
                 {
                     if (status)
                     {
-                        this.Dispatcher.Invoke((Action)(() =>
+                        this.Dispatcher.Invoke(() =>
                         {
                             string newPassword = this.txt_001_Password.Text;
                             this._Config.Password = newPassword;
                             this.txtPassword.Text = newPassword;
-                        }));
+                        });
                     }
                 }
             }
@@ -343,14 +343,14 @@ namespace LoRa.Configure
             {
                 this.IsExecuteSucceed = status;
                 this.IsWritingCommand = false;
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     this.CanvasCommands.IsEnabled = true;
-                }));
-                this.labState.Dispatcher.Invoke((Action)(() =>
+                });
+                this.labState.Dispatcher.Invoke(() =>
                 {
                     this.labState.Content = "Ready";
-                }));
+                });
                 if (status) { MessageBox.Show("Write Successful", "Message", MessageBoxButton.OK, MessageBoxImage.Asterisk); }
                 else { MessageBox.Show("Write Failed", "Message", MessageBoxButton.OK, MessageBoxImage.Warning); }
             }
@@ -389,12 +389,12 @@ namespace LoRa.Configure
             // of CommandList are never sent by Write All. For example, with 25 commands allCount
             // is 20, indices 0 to 20 are written (21 commands) and indices 21 to 24 are left out.
             int allCount = CommandList.Count - 5;
-            Task taks = new Task((Action)(() =>
+            Task task = new Task(() =>
             {
-                this.labState.Dispatcher.Invoke((Action)(() =>
+                this.labState.Dispatcher.Invoke(() =>
                 {
                     this.labState.Content = "Write the configuration, please wait!";
-                }));
+                });
                 // Polls once a second. The loop ends in one of three ways: every index has been
                 // sent, MultipleWrite_IsExit is set, or IsAllWriting is cleared from outside (Stop
                 // clears it).
@@ -424,19 +424,19 @@ namespace LoRa.Configure
                 // soon as the result is known.
                 this.IsAllWriting = false;
                 this.IsExecute = false;
-                this.btnMulWrite.Dispatcher.Invoke((Action)(() =>
+                this.btnMulWrite.Dispatcher.Invoke(() =>
                 {
                     this.btnMulWrite.IsEnabled = true;
                     if (this.IsExecuteSucceed)
                     { MessageBox.Show("Write Successful", "Message", MessageBoxButton.OK, MessageBoxImage.Asterisk); }
                     else { MessageBox.Show("Write Failed", "Message", MessageBoxButton.OK, MessageBoxImage.Warning); }
-                }));
-                this.labState.Dispatcher.Invoke((Action)(() =>
+                });
+                this.labState.Dispatcher.Invoke(() =>
                 {
                     this.labState.Content = "Ready";
-                }));
-            }));
-            taks.Start();
+                });
+            });
+            task.Start();
         }
         /// <summary>
         /// Sends CommandList[i] on its own task and waits up to 5 s for OnWriteConfig to move its
@@ -444,7 +444,7 @@ namespace LoRa.Configure
         /// </summary>
         public void MultipleWrite_Command(int i)
         {
-            Task taks = new Task((Action)(() =>
+            Task task = new Task(() =>
             {
                 try
                 {
@@ -457,7 +457,7 @@ namespace LoRa.Configure
                     { command.ModifyStatus((int)ConfigStatus.Executing); }
                     // An empty Invoke on the UI thread. It runs nothing itself; it only blocks
                     // until the dispatcher has processed the call.
-                    this.Dispatcher.Invoke((Action)(() => { }));
+                    this.Dispatcher.Invoke(() => { });
                     this._Config.WriteConfig(command);
                     //等待执行;最多执行5S
                     for (int j = 0; (command.Status == (int)ConfigStatus.Executing && j < 5); j++)
@@ -469,7 +469,7 @@ namespace LoRa.Configure
                     if (command.Status < (int)ConfigStatus.Succeed)
                     {
                         command.ModifyStatus((int)ConfigStatus.Failed);
-                        this.Dispatcher.Invoke((Action)(() => { }));
+                        this.Dispatcher.Invoke(() => { });
                     }
                     // Set even when the command failed, so one failed command does not stop the
                     // rest of Write All.
@@ -477,8 +477,8 @@ namespace LoRa.Configure
                 }
                 catch (Exception ex)
                 { }
-            }));
-            taks.Start();
+            });
+            task.Start();
         }
         #endregion
 
@@ -487,7 +487,7 @@ namespace LoRa.Configure
         {
             try
             {
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     txt_001_Password.Text = this.GetCommandContent("001", 0);
                     txt_003_SMSNumber.Text = this.GetCommandContent("003", 0);
@@ -590,7 +590,7 @@ namespace LoRa.Configure
                     ccb_600_Mode.IsChecked = false;
                     if (this.GetCommandContent("600", 0) == "1") { ccb_600_Mode.IsChecked = true; }
                     txt_600_Interval.Text = this.GetCommandContent("600", 1);
-                }));
+                });
             }
             catch (Exception ex)
             { LogHelper.WriteLog(LogFile.Debug, MethodInfo.GetCurrentMethod().DeclaringType, ex.Message.ToString()); }
@@ -1026,10 +1026,10 @@ namespace LoRa.Configure
                 if (IsRunning)
                 {
                     this.IsAllReading = true;
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
                         btnRead.IsEnabled = false;
-                    }));
+                    });
                     this.IsExecute = true;
                     this.IsExecuteSucceed = false;
                     Task task = new Task(() =>
@@ -1042,25 +1042,25 @@ namespace LoRa.Configure
                             {
                                 if (this.IsExecuteSucceed)
                                 { break; }
-                                this.labState.Dispatcher.Invoke((Action)(() =>
+                                this.labState.Dispatcher.Invoke(() =>
                                 {
                                     this.labState.Content = "Reading the configuration, please wait!";
-                                }));
+                                });
                                 _Config.ReadConfig();
                                 System.Threading.Thread.Sleep(10 * 1000);
                             }
                             this.IsExecute = false;
                             if (!IsExecuteSucceed)
                             { MessageBox.Show("Read all config failed", "Message", MessageBoxButton.OK, MessageBoxImage.Warning); }
-                            this.btnRead.Dispatcher.Invoke((Action)(() =>
+                            this.btnRead.Dispatcher.Invoke(() =>
                             {
                                 this.IsAllReading = false;
                                 btnRead.IsEnabled = true;
-                            }));
-                            this.labState.Dispatcher.Invoke((Action)(() =>
+                            });
+                            this.labState.Dispatcher.Invoke(() =>
                             {
                                 this.labState.Content = "Ready";
-                            }));
+                            });
                         }
                         catch (Exception ex)
                         { }
@@ -1081,10 +1081,10 @@ namespace LoRa.Configure
                 MessageBox.Show("Please wait for other tasks to complete!", "Message", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 btnRead.IsEnabled = false;
-            }));
+            });
             this.VerifyPassword();
         }
         #endregion
@@ -1178,10 +1178,10 @@ namespace LoRa.Configure
                 this.CanvasCommands.IsEnabled = false;
                 this.IsExecute = true;
                 this.IsExecuteSucceed = false;
-                this.labState.Dispatcher.Invoke((Action)(() =>
+                this.labState.Dispatcher.Invoke(() =>
                 {
                     this.labState.Content = "Reading the configuration, please wait!";
-                }));
+                });
                 _Config.ReadConfig(commandID);
                 Task task = new Task(() =>
                 {
@@ -1195,14 +1195,14 @@ namespace LoRa.Configure
                     if (!this.IsExecuteSucceed)
                     {
                         MessageBox.Show("Read Failed", "Message", MessageBoxButton.OK, MessageBoxImage.Warning);
-                        this.Dispatcher.Invoke((Action)(() =>
+                        this.Dispatcher.Invoke(() =>
                         {
                             this.CanvasCommands.IsEnabled = true;
-                        }));
-                        this.labState.Dispatcher.Invoke((Action)(() =>
+                        });
+                        this.labState.Dispatcher.Invoke(() =>
                         {
                             this.labState.Content = "Ready";
-                        }));
+                        });
                     }
                     this.IsReadingCommand = false;
                 });
@@ -1233,10 +1233,10 @@ namespace LoRa.Configure
                 this.CanvasCommands.IsEnabled = false;
                 this.IsExecute = true;
                 this.IsExecuteSucceed = false;
-                this.labState.Dispatcher.Invoke((Action)(() =>
+                this.labState.Dispatcher.Invoke(() =>
                 {
                     this.labState.Content = "Write the configuration, please wait!";
-                }));
+                });
                 Command command = null;
                 foreach (Command c in this.CommandList)
                 {
@@ -1272,14 +1272,14 @@ namespace LoRa.Configure
                     if (!this.IsExecuteSucceed && this.IsWritingCommand)
                     {
                         MessageBox.Show("Write Failed", "Message", MessageBoxButton.OK, MessageBoxImage.Warning);
-                        this.Dispatcher.Invoke((Action)(() =>
+                        this.Dispatcher.Invoke(() =>
                         {
                             this.CanvasCommands.IsEnabled = true;
-                        }));
-                        this.labState.Dispatcher.Invoke((Action)(() =>
+                        });
+                        this.labState.Dispatcher.Invoke(() =>
                         {
                             this.labState.Content = "Ready";
-                        }));
+                        });
                     }
                     this.IsWritingCommand = false;
                 });
@@ -1336,10 +1336,10 @@ namespace LoRa.Configure
                 this.CanvasCommands.IsEnabled = false;
                 this.IsExecute = true;
                 this.IsExecuteSucceed = false;
-                this.labState.Dispatcher.Invoke((Action)(() =>
+                this.labState.Dispatcher.Invoke(() =>
                 {
                     this.labState.Content = "Write the configuration, please wait!";
-                }));
+                });
                 Command command = new Command();
                 command.CommandID = commandID;
                 // A tag is added with frame 144: type index, channel number, tag. For example,
@@ -1360,11 +1360,11 @@ namespace LoRa.Configure
                     {
                         // If there is no reply, the frame is sent again without the type field, and
                         // its answer is awaited as long.
-                        this.Dispatcher.Invoke((Action)(() =>
+                        this.Dispatcher.Invoke(() =>
                         {
                             command.ModifyCommandContent("*$$$$$$,144," + this.cbb_147_ChannelID.SelectedValue.ToString() + "," + this.txt_147_TagID.Text.ToString().Trim() + "#");
                             _Config.WriteConfig(command);
-                        }));
+                        });
                         for (int i = 0; i < count; i++)
                         {
                             System.Threading.Thread.Sleep(1000);
@@ -1377,14 +1377,14 @@ namespace LoRa.Configure
                     if (!this.IsExecuteSucceed && this.IsWritingCommand)
                     {
                         MessageBox.Show("Write Failed", "Message", MessageBoxButton.OK, MessageBoxImage.Warning);
-                        this.Dispatcher.Invoke((Action)(() =>
+                        this.Dispatcher.Invoke(() =>
                         {
                             this.CanvasCommands.IsEnabled = true;
-                        }));
-                        this.labState.Dispatcher.Invoke((Action)(() =>
+                        });
+                        this.labState.Dispatcher.Invoke(() =>
                         {
                             this.labState.Content = "Ready";
-                        }));
+                        });
                     }
                     this.IsWritingCommand = false;
                 });
@@ -1414,10 +1414,10 @@ namespace LoRa.Configure
                 this.CanvasCommands.IsEnabled = false;
                 this.IsExecute = true;
                 this.IsExecuteSucceed = false;
-                this.labState.Dispatcher.Invoke((Action)(() =>
+                this.labState.Dispatcher.Invoke(() =>
                 {
                     this.labState.Content = "Write the configuration, please wait!";
-                }));
+                });
                 Command command = new Command();
                 command.CommandID = commandID;
                 // Frame 145 removes the tag of one channel. For example, type 0 and channel 3 give
@@ -1447,14 +1447,14 @@ namespace LoRa.Configure
                     if (!this.IsExecuteSucceed && this.IsWritingCommand)
                     {
                         MessageBox.Show("Write Failed", "Message", MessageBoxButton.OK, MessageBoxImage.Warning);
-                        this.Dispatcher.Invoke((Action)(() =>
+                        this.Dispatcher.Invoke(() =>
                         {
                             this.CanvasCommands.IsEnabled = true;
-                        }));
-                        this.labState.Dispatcher.Invoke((Action)(() =>
+                        });
+                        this.labState.Dispatcher.Invoke(() =>
                         {
                             this.labState.Content = "Ready";
-                        }));
+                        });
                     }
                     this.IsWritingCommand = false;
                 });
@@ -1479,10 +1479,10 @@ namespace LoRa.Configure
                 this.CanvasCommands.IsEnabled = false;
                 this.IsExecute = true;
                 this.IsExecuteSucceed = false;
-                this.labState.Dispatcher.Invoke((Action)(() =>
+                this.labState.Dispatcher.Invoke(() =>
                 {
                     this.labState.Content = "Write the configuration, please wait!";
-                }));
+                });
                 Command command = new Command();
                 command.CommandID = commandID;
                 // Frame 146 with 1 clears all tags.
@@ -1510,14 +1510,14 @@ namespace LoRa.Configure
                     if (!this.IsExecuteSucceed && this.IsWritingCommand)
                     {
                         MessageBox.Show("Write Failed", "Message", MessageBoxButton.OK, MessageBoxImage.Warning);
-                        this.Dispatcher.Invoke((Action)(() =>
+                        this.Dispatcher.Invoke(() =>
                         {
                             this.CanvasCommands.IsEnabled = true;
-                        }));
-                        this.labState.Dispatcher.Invoke((Action)(() =>
+                        });
+                        this.labState.Dispatcher.Invoke(() =>
                         {
                             this.labState.Content = "Ready";
-                        }));
+                        });
                     }
                     this.IsWritingCommand = false;
                 });

@@ -1159,7 +1159,7 @@ namespace LoRa.Configure.Config.Protocol
                 Model.Command command = GetCommand("500");
                 if (command != null)
                 {
-                    string content = string.Format("*$$$$$$,500#");
+                    string content = "*$$$$$$,500#";
                     command.ModifyCommandContent(content);
                     if (_Listener != null)
                     {
@@ -1237,7 +1237,7 @@ namespace LoRa.Configure.Config.Protocol
                 Model.Command command = GetCommand("991");
                 if (command != null)
                 {
-                    string content = string.Format("*$$$$$$,991#");
+                    string content = "*$$$$$$,991#";
                     command.ModifyCommandContent(content);
                     if (_Listener != null)
                     {
@@ -1298,10 +1298,9 @@ namespace LoRa.Configure.Config.Protocol
                         }
                         else
                         {
-                            string data = null;
                             if (_Listener != null)
                             {
-                                _Listener.OnWriteConfig(CommandID, true, data);
+                                _Listener.OnWriteConfig(CommandID, true, null);
                             }
                             return true;
                         }
